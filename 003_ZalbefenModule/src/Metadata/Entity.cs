@@ -1,0 +1,10 @@
+namespace Zalbefen.Module.Metadata
+{
+    /// <summary>
+    /// Empty placeholder type with no members.
+    /// </summary>
+    class Entity
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalbefen.Module.Metadata
+{
+    /// <summary>
+    /// Empty placeholder type with no members.
+    /// </summary>
+    class Model
+    {
+    }
+}

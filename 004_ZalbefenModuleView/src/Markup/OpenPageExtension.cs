@@ -1,0 +1,75 @@
+namespace Zalbefen.Module.View.Markup
+{
+    using System;
+    using System.Windows;
+    using System.Windows.Markup;
+    using System.Windows.Input;
+
+    /// <summary>
+    /// Provides a markup extension that opens the specified Composite.
+    /// </summary>
+    [MarkupExtensionReturnType(typeof(ICommand))]
+    public class OpenPageExtension : MarkupExtension
+    {
+        /// <summary>
+        /// Creates a new instance of the <see cref="OpenPageExtension"/> class for the given Composite..
+        /// </summary>
+        /// <param name="page">The Composite to open.</param>
+        public OpenPageExtension(string page)
+        {
+            Page = page;
+        }
+
+        /// <summary>
+        /// Gets or sets the Composite to open.
+        /// </summary>
+        [ConstructorArgument("page")]
+        public string Page { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the event that opens the new Composite..
+        /// </summary>
+        public string EventName { get; set; }
+
+        /// <summary>
+        /// When implemented in a derived class, returns an object that is provided as the value of the target property for this markup extension.
+        /// </summary>
+        /// <param name="serviceProvider">A service provider helper that can provide services for the markup extension.</param>
+        /// <returns>An <see cref="ICommand"/> that opens the specified Composite.</returns>
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            UIElement target = null;
+            if (serviceProvider != null)
+            {
+                // The current module view is captured once and reused on later calls, including
+                // after the template copy.
+                view = view ?? ModuleViewBase.CurrentView.Value as ModuleView;
+
+                var providerService = serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
+                if (providerService != null)
+                {
+                    // Inside a template the extension returns itself so WPF calls it again for
+                    // each real control.
+                    if (providerService.TargetObject != null && providerService.TargetObject.GetType().FullName == "System.Windows.SharedDp")
+                        return this;
+
+                    target = providerService.TargetObject as UIElement;
+                    if (target == null)
+                    {
+                        // When the command sits in a CommandCollection, the collection's owner is
+                        // used as the target element.
+                        var commandCollection = providerService.TargetObject as CommandCollection;
+                        if (commandCollection != null)
+                            target = commandCollection.Owner as UIElement;
+                    }
+                }
+            }
+            
+            // The target can be null when no service provider or UIElement owner is found; the
+            // command is created anyway.
+            return new OpenPageRoutedCommand(view, Page, target, EventName);
+        }
+
+        private ModuleView view;
+    }
+}
