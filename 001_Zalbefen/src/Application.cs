@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Markup;
@@ -117,7 +117,7 @@ namespace Zalbefen
                 if (!modulesWhichAskedToSave.ContainsKey(PreviewSaveResult.Cancel))
                 {
                     Zalbefen.Module.ModuleViewModelBase[] viewModelsWhichCanSave;
-                    if (modulesWhichAskedToSave.TryGetValue(PreviewSaveResult.Save, out viewModelsWhichCanSave))
+                    if (modulesWhichAskedToSave.TryGetValue(PreviewSaveResult.SaveChanges, out viewModelsWhichCanSave))
                     {
                         var modulesToSave = viewModelsWhichCanSave.Select(c => c.ServiceProvider.GetService<ModuleInstance>()).ToArray();
                         var saveModulesDialogArgs = CreateSaveModulesArgs(modulesToSave);
@@ -341,7 +341,7 @@ namespace Zalbefen
 
             OnLoaded();
 
-            SetApplicationFlag(ApplicationStatusFlags.ShellLoaded, true);
+            SetApplicationFlag(ApplicationStatusFlags.IsStarted, true);
         }
 
         private void OnUnhandledException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs args)

@@ -1,11 +1,13 @@
 using System;
+using System.ComponentModel;
 
 namespace Zalbefen
 {
     /// <summary>
     /// Provides methods and events to allow activating and deactivating.
     /// </summary>
-    public interface IActivatable
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    public interface IActivatable : IDisposable
     {
         /// <summary>
         /// Raised when the <see cref="IsActive"/> property has changed.

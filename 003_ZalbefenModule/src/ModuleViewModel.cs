@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.Diagnostics;
 using System.Linq;
 using System.Linq.Expressions;
@@ -29,7 +29,7 @@ namespace Zalbefen.Module
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly ObservableBehaviorCollection<PageInstance> _Breadcrumb = new ObservableBehaviorCollection<PageInstance>();
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly System.Disposables.MutableDisposable currentPageChanged = new System.Disposables.MutableDisposable();
+        private readonly System.Reactive.Disposables.SerialDisposable currentPageChanged = new System.Reactive.Disposables.SerialDisposable();
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool _CanGoBack;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.Diagnostics;
 using System.IO;
 using System.Linq.Expressions;
@@ -84,8 +84,10 @@ namespace Zalbefen.Module
             get { return _IsActive; }
             // Activation hooks run only through this setter, and SetIsActive decides whether they
             // fire on an unchanged value.
-            set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, SendPropertyChanged); }
+            set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, p => { SendPropertyChanged(p); IsActiveChanged(this, EventArgs.Empty); }); }
         }
+
+        public event EventHandler IsActiveChanged = delegate { };
 
         public TextWriter Log { get; set; }
         public static TextWriter DefaultLog { get; set; }
@@ -260,7 +262,7 @@ namespace Zalbefen.Module
         {
             // The result is preset before subscribers run, so a subscriber can still override it;
             // with no possible changes the default is Cancel.
-            args.Result = args.ContextProvider.CanHaveChanges() ? PreviewSaveResult.Default : PreviewSaveResult.Cancel;
+            args.Result = args.ContextProvider.CanHaveChanges() ? PreviewSaveResult.SaveChanges : PreviewSaveResult.Cancel;
             _PreviewSave.OnNext(args);
         }
 

@@ -53,8 +53,10 @@ namespace Zalbefen.Module
         public bool IsActive
         {
             get { return _IsActive; }
-            set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, SendPropertyChanged); }
+            set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, p => { SendPropertyChanged(p); IsActiveChanged(this, EventArgs.Empty); }); }
         }
+
+        public event EventHandler IsActiveChanged = delegate { };
 
         public bool IsCurrent
         {

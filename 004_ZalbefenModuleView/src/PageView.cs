@@ -14,6 +14,14 @@ namespace Zalbefen.Module.View
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(PageView), new UIPropertyMetadata(String.Empty));
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(PageView), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(IsActiveChanged)));
 
+        private EventHandler isActiveChanged;
+
+        event EventHandler IActivatable.IsActiveChanged
+        {
+            add { isActiveChanged += value; }
+            remove { isActiveChanged -= value; }
+        }
+
         static PageView()
         {
             // The page itself never takes keyboard focus or a tab stop, so focus goes to its child
@@ -109,6 +117,8 @@ namespace Zalbefen.Module.View
                     view.OnActivated();
                 else
                     view.OnDeactivated();
+
+                view.isActiveChanged?.Invoke(view, EventArgs.Empty);
             }
         }
     }

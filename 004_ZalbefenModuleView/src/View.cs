@@ -222,7 +222,7 @@ namespace Zalbefen.Module.View
                 SetCommand(
                     view,
                     commandSource,
-                    new HandledByViewModelRoutedCommand(viewModel, method.Name, commandSource as UIElement),
+                    new HandledByViewModelRoutedCommand(viewModel, method.Name, commandSource as UIElement, null, null, false),
                     method,
                     new Lazy<string>(() => method.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().Select(dna => dna.DisplayName).FirstOrDefault() ?? method.Name));
             }

@@ -68,8 +68,10 @@ public sealed class ModuleInstance : IActivatable, IModule, IDisposable, INotify
     public bool IsActive
     {
         get { return _IsActive; }
-        set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, SendPropertyChanged); }
+        set { this.SetIsActive(ref _IsActive, value, OnActivated, OnDeactivated, p => { SendPropertyChanged(p); IsActiveChanged(this, EventArgs.Empty); }); }
     }
+
+    public event EventHandler IsActiveChanged = delegate { };
 
     public Exception LastError
     {

@@ -46,7 +46,7 @@ namespace Zalbefen.Module
         [DisplayName("v_0007")]
         public virtual void DiscardChanges()
         {
-            CloseWithResult(PreviewSaveResult.Discard);
+            CloseWithResult(PreviewSaveResult.DiscardChanges);
         }
 
         [DisplayName("v_0006")]
@@ -59,7 +59,7 @@ namespace Zalbefen.Module
             // The dialog closes with Save only when every module saved; otherwise it stays open
             // showing just the failed ones with their errors.
             if (pendingChangesFailedToSave.Count == 0)
-                CloseWithResult(PreviewSaveResult.Save);
+                CloseWithResult(PreviewSaveResult.SaveChanges);
             else
                 Initialize(pendingChangesFailedToSave.ToArray());
         }

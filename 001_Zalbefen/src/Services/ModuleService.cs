@@ -88,7 +88,7 @@ namespace Zalbefen.Services
             if (!md.IsRemoved)
             {
                 md.IsRemoved = true;
-                md.AdvancedProperties |= ModuleFlags.Hidden;
+                md.AdvancedProperties |= ModuleFlags.BlockUserLaunchable;
                 
                 _ModuleDefinitions.OnChanged();
 
@@ -119,25 +119,25 @@ namespace Zalbefen.Services
             // them whatever their MenuOffset.
             Add(new ModuleDefinition
             {
-                ApplicationStatusRequirements = ApplicationStatusFlags.NotAuthenticated,
-                StartupType = ModuleStartupType.CenterMax,
+                ApplicationStatusRequirements = ApplicationStatusFlags.IsStarted,
+                StartupType = ModuleStartupType.Auto,
                 DefaultRegion = "Authenticator",
                 ModuleClass = "Zalbefen.Authenticator",
                 ModuleViewClass = "Zalbefen.Authenticator",
                 Name = "Zalbefen.Authenticator",
-                AdvancedProperties = ModuleFlags.Hidden | ModuleFlags.SingleInstance,
+                AdvancedProperties = ModuleFlags.BlockUserLaunchable | ModuleFlags.SingleInstance,
                 IsZalbefenModule = true
             });
 
             Add(new ModuleDefinition
             {
-                ApplicationStatusRequirements = ApplicationStatusFlags.NotAuthenticated,
-                StartupType = ModuleStartupType.CenterMax,
+                ApplicationStatusRequirements = ApplicationStatusFlags.IsStarted,
+                StartupType = ModuleStartupType.Auto,
                 DefaultRegion = "Menu",
                 ModuleClass = "Zalbefen.Menu",
                 ModuleViewClass = "Zalbefen.Menu",
                 Name = "Zalbefen.Menu",
-                AdvancedProperties = ModuleFlags.Hidden,
+                AdvancedProperties = ModuleFlags.BlockUserLaunchable,
                 IsZalbefenModule = true
             });
         }

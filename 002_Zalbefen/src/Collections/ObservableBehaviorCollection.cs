@@ -24,7 +24,7 @@ namespace Zalbefen.Collections
             // A new subscriber gets the current contents at once, like a behavior subject.
             observer.OnNext(this);
 
-            return System.Disposables.Disposable.Create(() =>
+            return System.Reactive.Disposables.Disposable.Create(() =>
             {
                 observers.Remove(observer);
             });

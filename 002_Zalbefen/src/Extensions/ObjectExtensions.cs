@@ -33,6 +33,14 @@ namespace Zalbefen.Extensions
             cache.GetOrAdd(obj.GetType(), Create)(obj);
         }
 
+        /// <summary>
+        /// Determines whether the value equals one of the given values.
+        /// </summary>
+        public static bool In<T>(this T value, params T[] values)
+        {
+            return values.Contains(value);
+        }
+
         private static Action<object> Create(Type type)
         {
             // The object parameter is cast once into a typed local, and every setter call is made

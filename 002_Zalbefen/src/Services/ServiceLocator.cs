@@ -94,7 +94,7 @@ namespace Zalbefen.Services
         internal static IDisposable RegisterTempService(Type serviceType, object service, bool disposeCurrent = true)
         {
             RegisterService(serviceType, service, disposeCurrent);
-            return System.Disposables.Disposable.Create(() =>
+            return System.Reactive.Disposables.Disposable.Create(() =>
             {
                 ReleaseService(serviceType, disposeCurrent);
             });

@@ -70,7 +70,7 @@ namespace Zalbefen.Module.View.Markup
             // A Module set in markup wins over a string parameter.
             var moduleName = this.Module ?? (parameter as string);
 
-            return ServiceLocator.GetService<Services.IModuleService>().FindModuleDefinition(moduleName);
+            return ServiceLocator.GetService<Zalbefen.Services.IModuleService>().FindModuleDefinition(moduleName);
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.Threading.Tasks;
 using Zalbefen.Extensions;
 using Zalbefen.Module;

@@ -138,7 +138,7 @@ namespace Zalbefen.Components.Authenticator
 				if (!value)
 					ResetValues();
 
-				ServiceLocator.GetService<IApplicationService>().SetApplicationFlag(ApplicationStatusFlags.Authenticated, value);
+				ServiceLocator.GetService<IApplicationService>().SetApplicationFlag(ApplicationStatusFlags.IsAuthenticated, value);
 			}
 		}
 
@@ -245,7 +245,7 @@ namespace Zalbefen.Components.Authenticator
 		protected virtual IEnumerable<IModule> GetAuthenticatedModules()
 		{
 			return ServiceLocator.GetService<IShellService>().Regions.SelectMany(region => region.ActiveModules, (region, module) => new { region, module })
-				.Where(b => b.module.ModuleDefinition.ApplicationStatusRequirements.HasFlag(ApplicationStatusFlags.Authenticated))
+				.Where(b => b.module.ModuleDefinition.ApplicationStatusRequirements.HasFlag(ApplicationStatusFlags.IsAuthenticated))
 				.Select(b => b.module);
 		}
 
