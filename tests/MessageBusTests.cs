@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zalbefen;
 
 namespace Zalbefen.Tests
 {
@@ -8,20 +7,50 @@ namespace Zalbefen.Tests
         [Fact]
         public void DefaultBusDeliversByTypeAndNamedMessagesOnlyToTheirName()
         {
-            var bus = MessageBus.Create("tests.default");
             var strings = new List<string>();
             var named = new List<string>();
-            using (bus.Listen<string>().Subscribe(strings.Add))
-            using (bus.Listen<string>("a").Subscribe(named.Add))
+            using (MessageBus.Listen<string>().Subscribe(strings.Add))
+            using (MessageBus.Listen<string>("tests.a").Subscribe(named.Add))
             {
-                bus.Send("plain");
-                bus.Send("a", "for a");
-                bus.Send("b", "for b");
-                bus.Send("a", 42);
+                MessageBus.Send("plain");
+                MessageBus.Send("tests.a", "for a");
+                MessageBus.Send("tests.b", "for b");
+                MessageBus.Send("tests.a", 42);
             }
 
             Assert.Equal(new[] { "plain" }, strings);
             Assert.Equal(new[] { "for a" }, named);
+        }
+
+        [Fact]
+        public void NamedBussesAreSeparateAndCreatedOnce()
+        {
+            var received = new List<int>();
+            var bus = MessageBus.ByName("tests.named");
+            using (bus.Listen<int>().Subscribe(received.Add))
+            {
+                MessageBus.ByName("tests.named").Send(1);
+                MessageBus.Send(2);
+            }
+
+            Assert.Same(MessageBus.Default, MessageBus.ByName(null));
+            Assert.Equal(new[] { 1 }, received);
+            Assert.Throws<InvalidOperationException>(() => MessageBus.Create("tests.named", 5));
+        }
+
+        [Fact]
+        public void BufferedBusReplaysTheLastMessagesToLateListeners()
+        {
+            var bus = MessageBus.Create("tests.buffered", 2);
+            bus.Send(1);
+            bus.Send(2);
+            bus.Send(3);
+
+            var received = new List<int>();
+            using (bus.Listen<int>().Subscribe(received.Add))
+                bus.Send(4);
+
+            Assert.Equal(new[] { 2, 3, 4 }, received);
         }
     }
 }

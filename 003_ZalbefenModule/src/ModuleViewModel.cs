@@ -419,7 +419,7 @@ namespace Zalbefen.Module
 
         public bool HasChanges
         {
-            // Throws while no context provider exists, before the first context is created.
+            // False while no context provider exists, before the first context is created.
             get { return ContextProvider.CanHaveChanges(); }
         }
 

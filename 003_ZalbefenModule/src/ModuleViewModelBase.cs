@@ -261,8 +261,8 @@ namespace Zalbefen.Module
         protected internal virtual void OnPreviewSave(PreviewSaveArgs args)
         {
             // The result is preset before subscribers run, so a subscriber can still override it;
-            // with no possible changes the default is Cancel.
-            args.Result = args.ContextProvider.CanHaveChanges() ? PreviewSaveResult.SaveChanges : PreviewSaveResult.Cancel;
+            // with nothing to save the module closes without asking.
+            args.Result = args.ContextProvider.CanHaveChanges() ? PreviewSaveResult.SaveChanges : PreviewSaveResult.DiscardChanges;
             _PreviewSave.OnNext(args);
         }
 

@@ -193,7 +193,7 @@ namespace Zalbefen.Services
 
             public string Translate(string id, string language)
             {
-                return translate(language, id);
+                return translate(id, language);
             }
         }
     }

@@ -15,6 +15,24 @@ namespace Zalbefen.Components.Authenticator
         }
 
         /// <summary>
+        /// Opens a connection with the user's values put into the connection string and signs in
+        /// only when it opens; a refused connection throws and leaves the user signed out.
+        /// </summary>
+        public override void Authenticate()
+        {
+            using (var connection = GetConnection())
+            {
+                if (string.IsNullOrEmpty(connection.ConnectionString))
+                    connection.ConnectionString = ConnectionString;
+
+                connection.Open();
+                OnConnectionOpened(connection);
+            }
+
+            base.Authenticate();
+        }
+
+        /// <summary>
         /// Override to supply a configured connection, for example one with a connection string
         /// set.
         /// </summary>

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Reactive.Concurrency;
+using System.Threading;
+using System.Threading.Tasks;
+using Zalbefen.Module;
+using Zalbefen.Services;
+using Zalbefen.Windows;
+
+namespace Zalbefen.Tests
+{
+    /// <summary>
+    /// What stands for the WPF shell in these tests: the application's status flags and close
+    /// task, a shell without regions, a dialog service that only records closing, and an
+    /// immediate scheduler. Registered once per test run, as the real ones are once per program.
+    /// </summary>
+    internal sealed class TestServices : IApplicationService, IShellService
+    {
+        public static readonly TestServices Instance = new TestServices();
+
+        static TestServices()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            ServiceLocator.RegisterService(typeof(IApplicationService), Instance);
+            ServiceLocator.RegisterService(typeof(IShellService), Instance);
+            ServiceLocator.RegisterService(typeof(IScheduler), ImmediateScheduler.Instance);
+        }
+
+        public ApplicationStatusFlags Status { get; private set; }
+
+        public IEnumerable<IRegion> Regions { get { return new IRegion[0]; } }
+
+        public string Title { get; set; }
+
+        public static void Ensure()
+        {
+        }
+
+        public void SetApplicationFlag(ApplicationStatusFlags flag, bool state)
+        {
+            Status = state ? Status | flag : Status & ~flag;
+        }
+
+        public Task<bool> CreateCloseModulesTask(params IModule[] modules)
+        {
+            return new Task<bool>(() => false);
+        }
+
+        public IRegion FindRegion(string regionName)
+        {
+            return null;
+        }
+    }
+}
