@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Windows;
 
 namespace Zalbefen.Module
 {
@@ -20,7 +19,6 @@ namespace Zalbefen.Module
         private static readonly ConcurrentDictionary<Type, HashSet<string>> flagNames = new ConcurrentDictionary<Type, HashSet<string>>();
         private static readonly ConditionalWeakTable<INotifyPropertyChanged, object> watched = new ConditionalWeakTable<INotifyPropertyChanged, object>();
         private static readonly Subject<PropertyChangedEventArgs> flagChanged = new Subject<PropertyChangedEventArgs>();
-        private static readonly FlagListener listener = new FlagListener();
 
         /// <summary>
         /// Fires when a flag property of a view model whose commands were queried changes.
@@ -36,11 +34,12 @@ namespace Zalbefen.Module
             if (method == null)
                 return false;
 
-            // Watched from the first query on, so a later flag change requeries the command.
+            // Watched from the first query on, so a later flag change requeries the command. The
+            // handler is static, so the view model stays collectable.
             watched.GetValue(viewModel, vm =>
             {
-                PropertyChangedEventManager.AddListener(vm, listener, string.Empty);
-                return listener;
+                vm.PropertyChanged += OnPropertyChanged;
+                return flagChanged;
             });
 
             var attribute = (CanExecuteAttribute)Attribute.GetCustomAttribute(method, typeof(CanExecuteAttribute));
@@ -82,16 +81,10 @@ namespace Zalbefen.Module
                 .SelectMany(a => a.Flags)));
         }
 
-        private sealed class FlagListener : IWeakEventListener
+        private static void OnPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            public bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
-            {
-                var args = e as PropertyChangedEventArgs;
-                if (args != null && GetFlagNames(sender.GetType()).Contains(args.PropertyName))
-                    flagChanged.OnNext(args);
-
-                return true;
-            }
+            if (GetFlagNames(sender.GetType()).Contains(args.PropertyName))
+                flagChanged.OnNext(args);
         }
     }
 }
