@@ -1,0 +1,73 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+namespace Zalbefen.Module.View.Markup
+{
+    /// <summary>
+    /// Provides a command that runs the view-model method of that name on the view model of its
+    /// target element.
+    /// </summary>
+    [MarkupExtensionReturnType(typeof(ICommand))]
+    public class HandledByViewModelExtension : MarkupExtension
+    {
+        public HandledByViewModelExtension()
+        {
+        }
+
+        public HandledByViewModelExtension(string command)
+        {
+            Command = command;
+        }
+
+        /// <summary>
+        /// Gets or sets the name of the view-model method to run.
+        /// </summary>
+        [ConstructorArgument("command")]
+        public string Command { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the target's event that runs the command.
+        /// </summary>
+        public string EventName { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the method runs on a worker thread.
+        /// </summary>
+        public bool IsAsync { get; set; }
+
+        /// <summary>
+        /// Gets or sets the binding that gives the command's parameter when an event runs it.
+        /// </summary>
+        public BindingBase Parameter { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            UIElement target = null;
+            var providerService = serviceProvider == null ? null : serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
+            if (providerService != null)
+            {
+                // Inside a template the extension returns itself so WPF calls it again for each
+                // real control.
+                if (providerService.TargetObject != null && providerService.TargetObject.GetType().FullName == "System.Windows.SharedDp")
+                    return this;
+
+                target = providerService.TargetObject as UIElement;
+                var commandCollection = providerService.TargetObject as CommandCollection;
+                if (target == null && commandCollection != null)
+                    target = commandCollection.Owner as UIElement;
+            }
+
+            // While a page is being built its view model is not yet reachable from the element.
+            INotifyPropertyChanged viewModel = ModuleView.CurrentPageViewModel.Value;
+            var element = target as FrameworkElement;
+            if (viewModel == null && element != null)
+                viewModel = element.GetViewModel();
+
+            return new HandledByViewModelRoutedCommand(viewModel, Command, target, EventName, Parameter, IsAsync);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Orders.Views
+{
+    public partial class Order
+    {
+        public Order()
+        {
+            InitializeComponent();
+        }
+    }
+}
