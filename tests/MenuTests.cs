@@ -32,7 +32,7 @@ namespace Zalbefen.Tests
             var stock = new ModuleDefinition { Name = "Stock", ModuleUri = "Stock", ModuleViewUri = "Stock" };
             TestServices.Instance.Definitions.OnNext(new[] { orders, hidden });
 
-            var menu = new MenuViewModel();
+            using var menu = new MenuViewModel();
             Assert.Empty(menu.ModuleDefinitions);
 
             TestServices.Instance.SetApplicationFlag(ApplicationStatusFlags.IsAuthenticated, true);

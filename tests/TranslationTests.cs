@@ -31,11 +31,15 @@ namespace Zalbefen.Tests
             service.Add(new Dictionary("de-DE", "dann:"));
             service.Add(new Dictionary(service.FallbackLanguage, "en:"));
             service.Add((id, language) => id == "tests.delegate" && language == "nl-nl" ? "vertaald" : null, 0);
+            service.Add(new ResourceTranslationProvider(Resources.ResourceManager));
+            service.Add((id, language) => id == TranslationIds.SignIn && language == "de-de" ? "Anmelden" : null);
 
             Assert.Equal("erst:tests.one", service.Translate("tests.one", "de-DE"));
             Assert.Equal("en:tests.one", service.Translate("tests.one", "fr-FR"));
             Assert.Equal("vertaald", service.Translate("tests.delegate", "nl-NL"));
             Assert.Equal("unknown", service.Translate("unknown", "fr-FR"));
+            Assert.Equal("Anmelden", service.Translate(TranslationIds.SignIn, "de-DE"));
+            Assert.Equal("Sign in", service.Translate(TranslationIds.SignIn, "fr-FR"));
         }
 
         [Fact]
@@ -44,7 +48,8 @@ namespace Zalbefen.Tests
             var provider = new ResourceTranslationProvider(Resources.ResourceManager);
 
             Assert.Equal("Welcome {0}", provider.Translate(TranslationIds.WelcomeMessage, "en-us"));
-            Assert.Equal("Sign in", provider.Translate(TranslationIds.SignIn, "de-de"));
+            Assert.Equal("Sign in", provider.Translate(TranslationIds.SignIn, "en-gb"));
+            Assert.Null(provider.Translate(TranslationIds.SignIn, "de-de"));
             Assert.Null(provider.Translate("tests.none", "en-us"));
         }
     }

@@ -4,8 +4,9 @@ using System.Resources;
 namespace Zalbefen.Translation
 {
     /// <summary>
-    /// Answers from a resource manager in the asked language, with the resource manager's own
-    /// fallback to parent and neutral resources; null when it has no such string.
+    /// Answers from the first resource set that the resource manager holds for the asked culture
+    /// or one of its parents, short of the invariant culture; null when it holds none of them or
+    /// no such string, so that the translation service's other providers and fallback decide.
     /// </summary>
     public class ResourceTranslationProvider : TranslationProvider
     {
@@ -23,7 +24,13 @@ namespace Zalbefen.Translation
 
         public override string Translate(string id, string language)
         {
-            return resourceManager.GetString(id, CultureInfo.GetCultureInfo(language));
+            for (var culture = CultureInfo.GetCultureInfo(language); culture.Name.Length > 0; culture = culture.Parent)
+            {
+                var resources = resourceManager.GetResourceSet(culture, true, false);
+                if (resources != null)
+                    return resources.GetString(id);
+            }
+            return null;
         }
     }
 }
