@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using Expression = System.Linq.Expressions.Expression;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Markup;
 
 namespace Zalbefen.Module.View.Markup
 {
@@ -35,6 +36,25 @@ namespace Zalbefen.Module.View.Markup
             }
 
             return commands;
+        }
+
+        /// <summary>
+        /// Finds the element a markup extension's command is for: the target element, or the
+        /// owner of the command collection it sits in. False inside a template, where the
+        /// extension returns itself so WPF calls it again for each real control.
+        /// </summary>
+        internal static bool TryGetTarget(IServiceProvider serviceProvider, out UIElement target)
+        {
+            target = null;
+            var providerService = serviceProvider == null ? null : serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
+            if (providerService == null)
+                return true;
+            if (providerService.TargetObject != null && providerService.TargetObject.GetType().FullName == "System.Windows.SharedDp")
+                return false;
+
+            var commandCollection = providerService.TargetObject as CommandCollection;
+            target = commandCollection == null ? providerService.TargetObject as UIElement : commandCollection.Owner as UIElement;
+            return true;
         }
 
         protected override void InsertItem(int index, ICommand item)

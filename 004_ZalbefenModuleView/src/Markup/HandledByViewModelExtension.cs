@@ -46,20 +46,9 @@ namespace Zalbefen.Module.View.Markup
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            UIElement target = null;
-            var providerService = serviceProvider == null ? null : serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
-            if (providerService != null)
-            {
-                // Inside a template the extension returns itself so WPF calls it again for each
-                // real control.
-                if (providerService.TargetObject != null && providerService.TargetObject.GetType().FullName == "System.Windows.SharedDp")
-                    return this;
-
-                target = providerService.TargetObject as UIElement;
-                var commandCollection = providerService.TargetObject as CommandCollection;
-                if (target == null && commandCollection != null)
-                    target = commandCollection.Owner as UIElement;
-            }
+            UIElement target;
+            if (!CommandCollection.TryGetTarget(serviceProvider, out target))
+                return this;
 
             // While a page is being built its view model is not yet reachable from the element.
             INotifyPropertyChanged viewModel = ModuleView.CurrentPageViewModel.Value;

@@ -45,24 +45,8 @@ namespace Zalbefen.Module.View.Markup
                 // after the template copy.
                 view = view ?? ModuleViewBase.CurrentView.Value as ModuleView;
 
-                var providerService = serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget;
-                if (providerService != null)
-                {
-                    // Inside a template the extension returns itself so WPF calls it again for
-                    // each real control.
-                    if (providerService.TargetObject != null && providerService.TargetObject.GetType().FullName == "System.Windows.SharedDp")
-                        return this;
-
-                    target = providerService.TargetObject as UIElement;
-                    if (target == null)
-                    {
-                        // When the command sits in a CommandCollection, the collection's owner is
-                        // used as the target element.
-                        var commandCollection = providerService.TargetObject as CommandCollection;
-                        if (commandCollection != null)
-                            target = commandCollection.Owner as UIElement;
-                    }
-                }
+                if (!CommandCollection.TryGetTarget(serviceProvider, out target))
+                    return this;
             }
             
             // The target can be null when no service provider or UIElement owner is found; the
