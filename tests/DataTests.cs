@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data.Linq;
 using Zalbefen.Components.Authenticator;
+using Zalbefen.Extensions;
 using Zalbefen.Model;
 using Zalbefen.Module;
 using Zalbefen.Module.Providers;
@@ -50,6 +52,15 @@ namespace Zalbefen.Tests
     {
     }
 
+    public class Defaults
+    {
+        [DefaultValue(null)]
+        public string Note { get; set; } = "note";
+
+        [DefaultValue(1)]
+        public double Rate { get; set; }
+    }
+
     public class DataModule<TContext> : ModuleViewModel<TContext> where TContext : class
     {
     }
@@ -74,6 +85,16 @@ namespace Zalbefen.Tests
             Assert.Same(authenticator, ((ListContext)Activate<ServiceContext>().Context).CreatedWith);
             Assert.Equal("Server=data", ((ListContext)Activate<StringContext>().Context).CreatedWith);
             Assert.Null(Activate<PlainContext>().Context.CreatedWith);
+        }
+
+        [Fact]
+        public void DefaultValuesAreConvertedToTheirPropertiesTypes()
+        {
+            var defaults = new Defaults();
+            defaults.ApplyDefaultValues();
+
+            Assert.Null(defaults.Note);
+            Assert.Equal(1.0, defaults.Rate);
         }
 
         [Fact]

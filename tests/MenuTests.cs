@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Zalbefen.Components.Authenticator;
 using Zalbefen.Components.Menu;
 using Zalbefen.Mapping;
+using Zalbefen.Module.View.Markup;
 using Zalbefen.Services;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +43,25 @@ namespace Zalbefen.Tests
             TestServices.Instance.Definitions.OnNext(new[] { orders, hidden, stock });
             Assert.Equal(new[] { orders, stock }, menu.ModuleDefinitions);
             TestServices.Instance.SetApplicationFlag(ApplicationStatusFlags.IsAuthenticated, false);
+        }
+
+        [Fact]
+        public void AnEntryPointsPageIsTheStartupPageOfThatLaunchOnly()
+        {
+            var definition = new ModuleDefinition { Name = "tests.launch", ModuleUri = "Orders", ModuleViewUri = "Orders" };
+            var entryPoint = new ModuleDefinitionEntryPoint { Name = "detail", Class = "Detail" };
+            definition.EntryPoints.Add(entryPoint);
+            var command = new OpenModuleExtension();
+            var pages = new List<string>();
+
+            using (definition)
+            using (MessageBus.Listen<OpenModuleArgs>().Where(a => a.ModuleDefinition == definition).Subscribe(a => pages.Add(a.StartupPage)))
+            {
+                command.Execute(entryPoint);
+                command.Execute(definition);
+            }
+
+            Assert.Equal(new[] { "Detail", null }, pages);
         }
     }
 }

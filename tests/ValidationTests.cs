@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data.Linq.Mapping;
@@ -16,6 +17,22 @@ namespace Zalbefen.Tests
         public string Code { get; set; }
 
         public int Age { get; set; }
+
+        [Column(DbType = "NChar(1)")]
+        public char Grade { get; set; }
+
+        public string this[string column] { get { return null; } }
+    }
+
+    public class EditableCustomer : IEditableObject
+    {
+        private string saved;
+
+        public string Name { get; set; }
+
+        public void BeginEdit() { saved = Name; }
+        public void CancelEdit() { Name = saved; }
+        public void EndEdit() { }
     }
 
     public class ValidationTests
@@ -47,6 +64,7 @@ namespace Zalbefen.Tests
             Assert.False(validator.IsValid(new Customer { Code = "ABCD" }));
             Assert.True(validator.IsValid(new Customer { Code = "ABC" }));
             Assert.Empty(Validator("Age").Rules);
+            Assert.True(Validator("Grade").IsValid(new Customer { Grade = 'A' }));
         }
 
         [Fact]
@@ -66,6 +84,28 @@ namespace Zalbefen.Tests
             name.SetValue(wrapper, "newer", null);
             wrapper.EndEdit();
             Assert.Equal("newer", customer.Name);
+
+            var list = new List<SmartEditableObject> { wrapper };
+            Assert.True(list.Remove(wrapper));
+            Assert.Equal(4, TypeDescriptor.GetProperties(wrapper).Cast<PropertyDescriptor>().Select(p => p.GetValue(wrapper)).Count());
+        }
+
+        [Fact]
+        public void AWrappedEditableObjectTakesTheEditsItself()
+        {
+            var customer = new EditableCustomer { Name = "old" };
+            var wrapper = SmartEditableObject.CreateWrapper(customer);
+            var name = wrapper.GetType().GetProperty("Name");
+
+            wrapper.BeginEdit();
+            name.SetValue(wrapper, "new", null);
+            wrapper.EndEdit();
+            Assert.Equal("new", customer.Name);
+
+            wrapper.BeginEdit();
+            name.SetValue(wrapper, "newer", null);
+            wrapper.CancelEdit();
+            Assert.Equal("new", name.GetValue(wrapper, null));
         }
     }
 }

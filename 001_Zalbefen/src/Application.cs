@@ -182,17 +182,30 @@ namespace Zalbefen
         {
             try
             {
-                // Any failure gives a null icon rather than stopping startup.
-                var icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetEntryAssembly().Location);
-                var bitmap = icon.ToBitmap();
-
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                // Any failure gives a null icon rather than stopping startup. The image source is a
+                // copy, so the icon, the bitmap and its GDI handle are released once it is made.
+                using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetEntryAssembly().Location))
+                using (var bitmap = icon.ToBitmap())
+                {
+                    var hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
             catch
             {
                 return null;
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         protected virtual void LoadCustomShellSkin(string shellName)
         {

@@ -310,11 +310,12 @@ namespace Zalbefen.Module
             public DataBlockObservableCollection(DataBlock<TEntity> dataBlock)
             {
                 this.dataBlockReference = new WeakReference(dataBlock);
+                this.TrackChanges = true;
             }
 
             /// <summary>
             /// Direct edits to the list, for example from a grid, reach the module only while this
-            /// is true.
+            /// is true, as it is from the start.
             /// </summary>
             public bool TrackChanges
             {

@@ -447,16 +447,16 @@ namespace Zalbefen.Module
                     else
                     {
                         ctor = typeof(TContext).GetConstructor(Type.EmptyTypes);
-                        // With no match the factory throws on every call, listing the public
-                        // constructors found.
-                        bestCreateContext = ctor != null ? Expression.Lambda<Func<TContext>>(Expression.New(ctor)).Compile() : NoValidConstructorFoundForContext;
+                        // With no match no factory is kept, so every call throws for the module
+                        // asking, listing the public constructors found.
+                        bestCreateContext = ctor != null ? Expression.Lambda<Func<TContext>>(Expression.New(ctor)).Compile() : null;
                     }
                 }
 
                 LogFormat("Best constructor for context {0} => {1}.", typeof(TContext).FullName, ctor != null ? ctor.ToString() : "nothing found!");
             }
 
-            return bestCreateContext();
+            return bestCreateContext != null ? bestCreateContext() : NoValidConstructorFoundForContext();
         }
 
         protected override void OnActivated()

@@ -42,9 +42,13 @@ namespace Zalbefen.Module.View
             set
             {
                 Brush oldValue;
-                innerDictionary.TryGetValue(key, out oldValue);
+                var existed = innerDictionary.TryGetValue(key, out oldValue);
 
                 innerDictionary[key] = value;
+
+                // A new key is a new entry for bound lists.
+                if (!existed)
+                    SendCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new MutableKeyValuePair(new KeyValuePair<string, Brush>(key, value), this)));
 
                 // "Item[]" is the property name WPF uses to refresh every indexer binding, so all
                 // bound brushes re-read at once.

@@ -30,9 +30,9 @@ namespace Zalbefen.Module.View
             this.provider = new DynamicProvider(this);
 
             var mvNamespace = this.GetType().Namespace + ".Views";
-            // StartsWith also takes deeper namespaces, such as ".Views.Admin", and even ".ViewsX".
-            // Two page types with the same short name make ToDictionary throw in the constructor.
-            pageViewTypes = this.GetType().Assembly.GetTypes().Where(type => !string.IsNullOrEmpty(type.Namespace)).Where(type => type.Namespace.StartsWith(mvNamespace)).Where(type => typeof(PageView).IsAssignableFrom(type)).ToDictionary(pt => pt.Name);
+            // Deeper namespaces, such as ".Views.Admin", count too, but not ".ViewsX". Two page
+            // types with the same short name make ToDictionary throw in the constructor.
+            pageViewTypes = this.GetType().Assembly.GetTypes().Where(type => !string.IsNullOrEmpty(type.Namespace)).Where(type => type.Namespace == mvNamespace || type.Namespace.StartsWith(mvNamespace + ".")).Where(type => typeof(PageView).IsAssignableFrom(type)).ToDictionary(pt => pt.Name);
 
             // Taken once at construction; types loaded later never become pages.
             this.Pages = pageViewTypes.Keys.ToArray();
@@ -162,9 +162,9 @@ namespace Zalbefen.Module.View
                 {
                     CurrentView.Value = null;
                     CurrentPageViewModel.Value = null;
-                    // Assumes markup set ViewModel.Current while the page was built; if it did
-                    // not, this line throws.
-                    Zalbefen.Module.View.Markup.ViewModel.Current.Value.ClearScopes();
+                    // Markup sets ViewModel.Current while the page is built, unless it has none
+                    // or construction failed first.
+                    Zalbefen.Module.View.Markup.ViewModel.Current.Value?.ClearScopes();
                     Zalbefen.Module.View.Markup.ViewModel.Current.Value = null;
                 }
             }

@@ -44,7 +44,8 @@ namespace Zalbefen.Extensions
         private static Action<object> Create(Type type)
         {
             // The object parameter is cast once into a typed local, and every setter call is made
-            // on that local.
+            // on that local. Each default is converted to its property's type, so a null or an int
+            // default fits a string or double setter.
             var objInstance = Expression.Variable(type);
 
             var methodCalls = new List<Expression> { Expression.Assign(objInstance, Expression.Convert(ObjParam, type)) };
@@ -53,7 +54,7 @@ namespace Zalbefen.Extensions
                 .Where(prop => prop.CanWrite)
                 .Select(prop => new { prop, attr = (DefaultValueAttribute[])prop.GetCustomAttributes(typeof(DefaultValueAttribute), false) })
                 .Where(a => a.attr.Length > 0)
-                .Select(a => Expression.Call(objInstance, a.prop.GetSetMethod(true), Expression.Constant(a.attr[0].Value))));
+                .Select(a => Expression.Call(objInstance, a.prop.GetSetMethod(true), Expression.Convert(Expression.Constant(a.attr[0].Value), a.prop.PropertyType))));
 
             // The list always holds the cast assignment, so a count of one means the type has no
             // writable property with a default.

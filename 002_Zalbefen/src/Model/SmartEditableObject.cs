@@ -13,7 +13,7 @@ namespace Zalbefen.Model
     /// <summary>
     /// Base for the runtime-generated wrapper types. Property writes go into a pending set until
     /// EndEdit copies them onto the wrapped object. When the wrapped object implements
-    /// IEditableObject, the edit calls are passed on to it instead.
+    /// IEditableObject, property writes and the edit calls are passed on to it instead.
     /// </summary>
     public abstract class SmartEditableObject : IEditableObject, INotifyPropertyChanged
     {
@@ -96,7 +96,9 @@ namespace Zalbefen.Model
 
         public override bool Equals(object obj)
         {
-            return wrapped.Equals(obj);
+            // A wrapper compares by its wrapped object, so it equals itself and the object it wraps.
+            var other = obj as SmartEditableObject;
+            return wrapped.Equals(other != null ? other.wrapped : obj);
         }
 
         public override int GetHashCode()
@@ -130,13 +132,17 @@ namespace Zalbefen.Model
         }
 
         /// <summary>
-        /// Raises PropertyChanged on every call, even when the value is unchanged.
+        /// Raises PropertyChanged on every call, even when the value is unchanged. A wrapped
+        /// IEditableObject keeps its own pending edit, so the value is written through to it.
         /// </summary>
         protected void SetProperty(string propertyName, object value)
         {
             var propertyInfo = GetPropertyInfo(propertyName);
 
-            properties[propertyInfo] = value;
+            if (asEditable == null)
+                properties[propertyInfo] = value;
+            else
+                propertyInfo.SetValue(wrapped, value, null);
             SendPropertyChanged(propertyInfo.Name);
         }
 
@@ -183,7 +189,11 @@ namespace Zalbefen.Model
             if (!instanceType.IsClass)
                 throw new ArgumentException("Structs are not supported.", "instance");
 
-            Func<object, SmartEditableObject> wrapper = wrappedTypes.GetOrAdd(instanceType, CreateWrapperActivator);
+            // The module builder is shared, so a new wrapper type is built under a lock, once.
+            Func<object, SmartEditableObject> wrapper;
+            if (!wrappedTypes.TryGetValue(instanceType, out wrapper))
+                lock (moduleBuilder)
+                    wrapper = wrappedTypes.GetOrAdd(instanceType, CreateWrapperActivator);
             return wrapper(instance);
         }
 
@@ -310,10 +320,11 @@ namespace Zalbefen.Model
             var ctor = CreateConstructor(typeBuilder, wrappedType);
             CreateCreateMethod(typeBuilder, ctor, wrappedType);
 
-            // Only public instance properties are wrapped.
+            // Only public instance properties are wrapped; indexers are left out.
             var typeProperties = wrappedType.GetProperties(BindingFlags.Instance | BindingFlags.Public);
             foreach (var property in typeProperties)
-                CreateProperty(typeBuilder, property);
+                if (property.GetIndexParameters().Length == 0)
+                    CreateProperty(typeBuilder, property);
 
             // CreateType seals the type. No members can be added after this point.
             return (Func<object, SmartEditableObject>)Delegate.CreateDelegate(typeof(Func<object, SmartEditableObject>), typeBuilder.CreateType(), "Create");

@@ -129,6 +129,8 @@ namespace Zalbefen.Security
         /// </summary>
         public virtual void Dispose()
         {
+            // Completing the drop-down stream tells its subscribers it ended and lets them go.
+            _DropDownOpened.OnCompleted();
         }
 
         /// <summary>

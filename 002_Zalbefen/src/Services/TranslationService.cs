@@ -83,8 +83,10 @@ namespace Zalbefen.Services
                 {
                     _Language = value;
                     // Keeps WPF formatting and language-dependent rendering in the main window in
-                    // step with the chosen language.
-                    Application.Current.MainWindow.Language = XmlLanguage.GetLanguage(value);
+                    // step with the chosen language; a shell window made later takes it when created.
+                    var mainWindow = Application.Current != null ? Application.Current.MainWindow : null;
+                    if (mainWindow != null)
+                        mainWindow.Language = XmlLanguage.GetLanguage(value);
                     SendPropertyChanged("Language");
                 }
             }

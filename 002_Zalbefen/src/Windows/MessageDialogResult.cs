@@ -16,7 +16,8 @@ namespace Zalbefen.Windows
 
         public override int GetHashCode()
         {
-            return Index.GetHashCode() ^ (Button ?? String.Empty).GetHashCode();
+            // Results that compare equal share an index, so the hash is the index's alone.
+            return Index.GetHashCode();
         }
 
         public override bool Equals(object obj)

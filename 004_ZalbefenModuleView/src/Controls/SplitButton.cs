@@ -59,7 +59,8 @@ namespace Zalbefen.Module.View.Controls
                 if (Mouse.Captured == menu)
                     Mouse.Capture(null);
 
-                if (menu.IsKeyboardFocused)
+                // Focus left inside the closing popup goes back to the button.
+                if (menu.IsKeyboardFocusWithin)
                     menu.Focus();
             }
         }

@@ -19,9 +19,10 @@ namespace Zalbefen.Module.View.Markup {
         public override object ProvideValue(IServiceProvider serviceProvider) {
             if (!string.IsNullOrEmpty(Name)) {
                 // The first use of a name seeds the entry from Default, for example "Red" or
-                // "#FF0000". Defaults given by later uses of the same name are ignored.
+                // "#FF0000". Defaults given by later uses of the same name are ignored, and no
+                // Default seeds no brush.
                 if (!DynamicColorDictionary.Instance.ContainsKey(Name))
-                    DynamicColorDictionary.Instance[Name] = new BrushConverter().ConvertFrom(Default) as Brush;
+                    DynamicColorDictionary.Instance[Name] = Default != null ? new BrushConverter().ConvertFrom(Default) as Brush : null;
 
                 Binding binding = new Binding(string.Format(".[{0}]", Name)) {
                     Source = DynamicColorDictionary.Instance

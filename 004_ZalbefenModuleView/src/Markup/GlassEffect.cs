@@ -39,9 +39,12 @@ namespace Zalbefen.Module.View.Markup
         private static void OnMarginChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             var win = obj as Window;
-            // Setting the margin on anything other than a Window has no effect. Each change adds
-            // another Loaded handler, but each one removes itself.
-            if (win != null)
+            // Setting the margin on anything other than a Window has no effect. Each change before
+            // loading adds another Loaded handler, but each one removes itself; a loaded window
+            // takes the new margins at once.
+            if (win != null && win.IsLoaded)
+                OnWindowLoaded(win, null);
+            else if (win != null)
                 win.Loaded += OnWindowLoaded;
         }
 

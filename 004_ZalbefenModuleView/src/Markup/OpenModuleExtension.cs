@@ -7,8 +7,8 @@ using Zalbefen.Services;
 namespace Zalbefen.Module.View.Markup
 {
     /// <summary>
-    /// The instance itself is the command, because ProvideValue hands back this object. Any
-    /// StartupPage written during Execute therefore stays for later executions.
+    /// The instance itself is the command, because ProvideValue hands back this object. An entry
+    /// point's class is the startup page of that execution only.
     /// </summary>
     [MarkupExtensionReturnType(typeof(ICommand))]
     public sealed class OpenModuleExtension : MarkupExtension, ICommand
@@ -32,13 +32,14 @@ namespace Zalbefen.Module.View.Markup
         public void Execute(object parameter)
         {
             var module = this.GetModuleDefinition(parameter);
+            var entryPoint = parameter as ModuleDefinitionEntryPoint;
             // Nothing opens when no definition is found.
             if (module != null)
                 module.Open(new OpenModuleArgs()
                 {
                     Region = this.RegionName,
                     Argument = this.Argument,
-                    StartupPage = this.StartupPage
+                    StartupPage = entryPoint != null ? entryPoint.Class : this.StartupPage
                 });
         }
 
@@ -60,10 +61,6 @@ namespace Zalbefen.Module.View.Markup
             if (parameter is ModuleDefinitionEntryPoint)
             {
                 var entryPoint = ((ModuleDefinitionEntryPoint)parameter);
-                // An entry point overwrites StartupPage on this shared instance. A later call with
-                // a plain module name still opens with that class.
-                StartupPage = entryPoint.Class;
-
                 return entryPoint.ModuleDefinition;
             }
 

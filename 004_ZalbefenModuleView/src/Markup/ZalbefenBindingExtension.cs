@@ -87,10 +87,11 @@ namespace Zalbefen.Module.View.Markup
 
                         // A binding with no explicit source is rewritten to read from the
                         // DataContext of the nearest enclosing PageView. For example, "Name"
-                        // becomes "DataContext.Name" resolved against that page.
+                        // becomes "DataContext.Name" resolved against that page, and no path
+                        // becomes "DataContext".
                         if (string.IsNullOrEmpty(value.ElementName) && value.RelativeSource == null && value.Source == null)
                         {
-                            value.Path = new PropertyPath("DataContext." + value.Path.Path, value.Path.PathParameters.ToArray());
+                            value.Path = value.Path == null ? new PropertyPath("DataContext") : new PropertyPath("DataContext." + value.Path.Path, value.Path.PathParameters.ToArray());
                             value.RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(PageView), 1);
                         }
                     }
@@ -194,9 +195,11 @@ namespace Zalbefen.Module.View.Markup
 
             lastStatus = status;
             
-            // Removing before adding keeps a single subscription however many transitions occur.
+            // Subscribed only while this binding's request is pending; removing before adding
+            // keeps a single subscription however many transitions occur.
             Application.Current.DispatcherUnhandledException -= HandlerException;
-            Application.Current.DispatcherUnhandledException += HandlerException;
+            if (status == BindingStatus.AsyncRequestPending)
+                Application.Current.DispatcherUnhandledException += HandlerException;
 
             var adornerLayer = AdornerLayer.GetAdornerLayer(element);
             // An element with no adorner layer, such as one not yet in the visual tree, gets no
@@ -250,8 +253,11 @@ namespace Zalbefen.Module.View.Markup
             {
                 if (element != null)
                 {
+                    // The blur, and the effect it hides, are only there while a load is counted.
+                    var blurred = GetAsyncCount(element) > 0;
                     SetAsyncCount(element, 0);
-                    ResetPreviousEffect(element);
+                    if (blurred)
+                        ResetPreviousEffect(element);
 
                     var adornerLayer = AdornerLayer.GetAdornerLayer(element);
                     if (adornerLayer == null)

@@ -184,7 +184,8 @@ namespace Zalbefen.Components.ExceptionHandler
             }
 
             var inners = new List<Exception>();
-            if (e.InnerException != null)
+            // An aggregate's InnerException is the first of its InnerExceptions, listed below.
+            if (e.InnerException != null && !(e is AggregateException))
                 inners.Add(e.InnerException);
             
             var reflectionTypeEx = e as ReflectionTypeLoadException;

@@ -75,8 +75,9 @@ namespace Zalbefen.Model.Validation
 
             IEnumerable<PropertyRule> IRuleProvider.GetRules(PropertyDescriptor property)
             {
-                // Properties without a LINQ to SQL column mapping contribute no rules.
-                var column = property.Attributes[columnAttributeType];
+                // Properties without a LINQ to SQL column mapping contribute no rules, nor does any
+                // property when System.Data.Linq can't be loaded.
+                var column = columnAttributeType != null ? property.Attributes[columnAttributeType] : null;
                 if (column == null)
                     return empty;
 
@@ -89,7 +90,8 @@ namespace Zalbefen.Model.Validation
                 if (!string.IsNullOrEmpty(dbType))
                 {
                     var m = getLengthRegex.Match(dbType);
-                    if (m.Success)
+                    // Only a string property takes the length as a string length.
+                    if (m.Success && property.PropertyType == typeof(string))
                         rules.Add(new PropertyRule(new StringLengthAttribute(int.Parse(m.Groups[1].Value))));
                 }
 
@@ -100,8 +102,8 @@ namespace Zalbefen.Model.Validation
             /// Loaded by name so this assembly need not reference System.Data.Linq at compile time.
             /// </summary>
             private static readonly Type columnAttributeType = Type.GetType("System.Data.Linq.Mapping.ColumnAttribute, System.Data.Linq, Version=3.5.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
-            private static readonly PropertyInfo canBeNullProperty = columnAttributeType.GetProperty("CanBeNull");
-            private static readonly PropertyInfo dbTypeProperty = columnAttributeType.GetProperty("DbType");
+            private static readonly PropertyInfo canBeNullProperty = columnAttributeType?.GetProperty("CanBeNull");
+            private static readonly PropertyInfo dbTypeProperty = columnAttributeType?.GetProperty("DbType");
         }
         #endregion
     }

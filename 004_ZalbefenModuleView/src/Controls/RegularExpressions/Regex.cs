@@ -55,7 +55,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
             // stands.
             expression = expression.Replace("[\\d]", "\\d").Replace("[\\L]", "\\L").Replace("[\\d\\L]", "\\A").Replace("[\\L\\d]", "\\A")
                 .Replace("[\\d\\u]", "(\\d|\\u)").Replace("[\\u\\d]", "(\\d|\\u)").Replace("[\\d\\l]", "(\\d|\\l)").Replace("[\\l\\d]", "(\\d|\\l)");
-            this.expression = new RegexParser(expression).Expr();
+            this.expression = new RegexParser(expression).Parse();
             this.mask = mask;
 
             // Thompson-style construction: every expression node builds an NFA with one start and

@@ -21,6 +21,20 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
         }
 
         /// <summary>
+        /// Parses the whole pattern. A ')' left at the top level closes no group.
+        /// </summary>
+        public IExpression Parse()
+        {
+            var e = Expr();
+            if (Peek() != 0)
+            {
+                throw new InvalidOperationException("Unexpected ')'.");
+            }
+
+            return e;
+        }
+
+        /// <summary>
         /// Alternation is right-recursive, so "a|b|c" becomes Alternation(a, Alternation(b, c)). A
         /// ')' is left unconsumed for the enclosing Atom to check.
         /// </summary>
@@ -136,8 +150,10 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
                         Pop();
 
                         // "{3}" gives m = 0, n = 3 and becomes Count(3). "{2,5}" becomes Range(2,
-                        // 5). In "{2,}" the upper bound stays 0, so it becomes Minimum(2).
+                        // 5). In "{2,}" the upper bound stays 0, so it becomes Minimum(2). A zero
+                        // lower bound makes "{0,5}" an optional Range(1, 5) and "{0,}" a star.
                         int m = 0, n = 0;
+                        var hasComma = false;
                         while (!(Peek() == ',' || Peek() == '}' || Peek() == 0))
                         {
                             var d = Pop();
@@ -156,6 +172,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
 
                         if (Peek() == ',')
                         {
+                            hasComma = true;
                             m = n;
                             n = 0;
                             Pop();
@@ -179,9 +196,14 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
 
                         Pop();
 
-                        if (m == 0)
+                        if (!hasComma)
                         {
                             return Expression.Count(expr, n);
+                        }
+
+                        if (m == 0)
+                        {
+                            return n != 0 ? Expression.Optional(Expression.Range(expr, 1, n)) : Expression.Star(expr);
                         }
 
                         if (n != 0)
@@ -257,7 +279,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
                     case '{':
                     case '|':
                     case '}':
-                        left = Expression.Sequence(left, Expression.Symbol(n));
+                        left = Expression.Sequence(left, CheckCount(Expression.Symbol(n)));
                         break;
                     default:
                         throw new InvalidOperationException("Unknown escaped constant '" + n + "'.");
@@ -327,7 +349,8 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
             while (Peek() != ']' && Peek() != 0)
             {
                 IExpression right;
-                if (PeekNext() == '-')
+                // A '-' just before the closing ']' is a literal, not a range.
+                if (PeekNext() == '-' && next + 2 < data.Length && data[next + 2] != ']')
                 {
                     // Arguments are evaluated left to right. For "a-z", Pop() returns 'a' and
                     // moves onto '-', so PeekNext() then gives 'z'. The two Pops that follow
