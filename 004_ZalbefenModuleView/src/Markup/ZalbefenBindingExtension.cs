@@ -236,7 +236,6 @@ namespace Zalbefen.Module.View.Markup
 
                     ResetPreviousEffect(element);
                     adornerLayer.Remove(spinner);
-                    Application.Current.DispatcherUnhandledException -= HandlerException;
                 }
 
                 SetAsyncCount(element, currentCount);
