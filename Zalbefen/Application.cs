@@ -121,7 +121,7 @@ namespace Zalbefen
                     {
                         var modulesToSave = viewModelsWhichCanSave.Select(c => c.ServiceProvider.GetService<ModuleInstance>()).ToArray();
                         var saveModulesDialogArgs = CreateSaveModulesArgs(modulesToSave);
-                        var message = ServiceLocator.GetService<ITranslationService>().Translate(saveModulesDialogArgs.IsMulti ? "v_0011" : "v_0004");
+                        var message = ServiceLocator.GetService<ITranslationService>().Translate(saveModulesDialogArgs.IsMulti ? TranslationIds.SaveModules : TranslationIds.SaveModule);
                         ServiceLocator.GetService<IDialogService>().ShowDialogBox(message, "DIALOG_SaveModules", saveModulesDialogArgs);
 
                         // Cancelling the save dialog keeps everything open. Any other result falls

@@ -14,6 +14,7 @@ using Zalbefen.Extensions;
 using Zalbefen.Mapping;
 using Zalbefen.Module;
 using Zalbefen.Services;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Module
 {
@@ -156,7 +157,7 @@ namespace Zalbefen.Module
             get { return Current == null ? base.Title : Current.ViewModel.ModuleTitle ?? base.Title; }
         }
 
-        [DisplayName("v_0021")]
+        [DisplayName(TranslationIds.Back)]
         public virtual void GoBack()
         {
             if (CanGoBack)
@@ -169,7 +170,7 @@ namespace Zalbefen.Module
             }
         }
 
-        [DisplayName("v_0022")]
+        [DisplayName(TranslationIds.Forward)]
         public virtual void GoForward()
         {
             if (CanGoForward)

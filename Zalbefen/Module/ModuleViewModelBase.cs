@@ -12,6 +12,7 @@ using Zalbefen.Extensions;
 using Zalbefen.Mapping;
 using Zalbefen.Model;
 using Zalbefen.Services;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Module
 {
@@ -154,7 +155,7 @@ namespace Zalbefen.Module
 
         internal IContextProvider ContextProvider { get; private set; }
 
-        [DisplayName("v_0024")]
+        [DisplayName(TranslationIds.CloseModule)]
         public void Close()
         {
             // Closing goes through the application service task so its preview close and save
@@ -202,7 +203,7 @@ namespace Zalbefen.Module
             //no op
         }
 
-        [DisplayName("v_0006")]
+        [DisplayName(TranslationIds.Save)]
         public void SaveChanges()
         {
             OnSave(ContextProvider);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Zalbefen.Services;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Module
 {
@@ -37,19 +38,19 @@ namespace Zalbefen.Module
             }
         }
 
-        [DisplayName("v_0008")]
+        [DisplayName(TranslationIds.Cancel)]
         public virtual void Cancel()
         {
             CloseWithResult(PreviewSaveResult.Cancel);
         }
 
-        [DisplayName("v_0007")]
+        [DisplayName(TranslationIds.DontSave)]
         public virtual void DiscardChanges()
         {
             CloseWithResult(PreviewSaveResult.DiscardChanges);
         }
 
-        [DisplayName("v_0006")]
+        [DisplayName(TranslationIds.Save)]
         public virtual void SaveChanges()
         {
             var pendingChangesFailedToSave = new List<ModuleInstance>();

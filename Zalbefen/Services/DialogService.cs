@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using Zalbefen.Windows;
 using Zalbefen.Module.View;
 using MessageBox = Zalbefen.Windows.MessageBox;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Services
 {
@@ -38,8 +39,8 @@ namespace Zalbefen.Services
         /// <summary>
         /// Resource keys of the button captions, not captions themselves.
         /// </summary>
-        private static readonly string[] buttonsOk = new[] { "v_0027" };
-        private static readonly string[] buttonsOkCancel = new[] { "v_0027", "v_0028" };
+        private static readonly string[] buttonsOk = new[] { TranslationIds.OKButton };
+        private static readonly string[] buttonsOkCancel = new[] { TranslationIds.OKButton, TranslationIds.CancelButton };
 
         public void CloseDialog()
         {

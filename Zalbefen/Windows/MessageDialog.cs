@@ -1,5 +1,6 @@
 using System;
 using Zalbefen.Services;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Windows
 {
@@ -12,7 +13,7 @@ namespace Zalbefen.Windows
         public MessageDialog()
         {
             DefaultButton = -1;
-            Buttons = new[] { "v_0027" };
+            Buttons = new[] { TranslationIds.OKButton };
         }
 
         public MessageDialog(MessageBoxIcon icon)
@@ -90,7 +91,7 @@ namespace Zalbefen.Windows
 
         public MessageDialog WithOkCancel()
         {
-            Buttons = new[] { "v_0027", "v_0028" };
+            Buttons = new[] { TranslationIds.OKButton, TranslationIds.CancelButton };
 
             return this;
         }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Zalbefen.Extensions;
 using Zalbefen.Module;
 using Zalbefen.Services;
+using Zalbefen.Translation;
 
 namespace Zalbefen.Components.Authenticator
 {
@@ -75,7 +76,7 @@ namespace Zalbefen.Components.Authenticator
                 CanAuthenticate = true;
                 // The translated text takes the display user name as placeholder {0}; this also
                 // runs after a failed sign-in.
-                WelcomeMessage = string.Format(ServiceLocator.GetService<ITranslationService>().Translate("v_0029"), Authenticator.DisplayUserName);
+                WelcomeMessage = string.Format(ServiceLocator.GetService<ITranslationService>().Translate(TranslationIds.WelcomeMessage), Authenticator.DisplayUserName);
             }));
 
             task.Start();
