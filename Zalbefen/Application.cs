@@ -291,7 +291,7 @@ namespace Zalbefen
             MainWindow = shellWindow;
 
             // Run blocks until the application shuts down.
-            Run((System.Windows.Window)shellWindow);
+            Run(shellWindow);
         }
 
         internal T LoadBamlFromBootstrapper<T>(string relativeName) where T : class
@@ -315,12 +315,12 @@ namespace Zalbefen
                 var t = CreateCloseModulesTask(modules);
                 // The continuation is attached before Start() and runs on the UI scheduler,
                 // because MainWindow.Close must be called from the dispatcher thread.
-                t.ContinueWith(new System.Action<Task<bool>>(t2 =>
+                t.ContinueWith(t2 =>
                 {
                     hasChanges = t2.Result;
                     if (!hasChanges)
                         MainWindow.Close();
-                }), taskScheduler);
+                }, taskScheduler);
 
                 t.Start();
             }
@@ -361,7 +361,7 @@ namespace Zalbefen
         {
             // It is marked observed only when handled. Under .NET 4, an unobserved task exception
             // otherwise ends the process.
-            if (OnUnhandledException((Exception)args.Exception))
+            if (OnUnhandledException(args.Exception))
                 args.SetObserved();
         }
 
@@ -563,13 +563,13 @@ namespace Zalbefen
             private void Close()
             {
                 // Resetting to -1 after closing prevents a handle from being closed twice.
-                if (hProcess != IntPtr.Zero && (IntPtr)hProcess != INVALID_HANDLE_VALUE)
+                if (hProcess != IntPtr.Zero && hProcess != INVALID_HANDLE_VALUE)
                 {
                     CloseHandle(new System.Runtime.InteropServices.HandleRef(this, hProcess));
                     hProcess = INVALID_HANDLE_VALUE;
                 }
 
-                if (hThread != IntPtr.Zero && (IntPtr)hThread != INVALID_HANDLE_VALUE)
+                if (hThread != IntPtr.Zero && hThread != INVALID_HANDLE_VALUE)
                 {
                     CloseHandle(new System.Runtime.InteropServices.HandleRef(this, hThread));
                     hThread = INVALID_HANDLE_VALUE;

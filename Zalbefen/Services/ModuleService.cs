@@ -312,11 +312,11 @@ namespace Zalbefen.Services
                 if (requestingAssembly != null && !requestingAssembly.GlobalAssemblyCache)
                 {
                     var requestingAssemblyDir = Path.GetDirectoryName(requestingAssembly.Location);
-                    var requestingAssemblyName = new AssemblyName(args.Name);
-                    var requestingAssemblyFileName = Path.Combine(requestingAssemblyDir, requestingAssemblyName.Name + Extension);
+                    var requestedAssemblyName = new AssemblyName(args.Name);
+                    var requestedAssemblyFileName = Path.Combine(requestingAssemblyDir, requestedAssemblyName.Name + Extension);
 
-                    if (File.Exists(requestingAssemblyFileName))
-                        return Assembly.LoadFile(requestingAssemblyFileName);
+                    if (File.Exists(requestedAssemblyFileName))
+                        return Assembly.LoadFile(requestedAssemblyFileName);
                 }
             }
 
