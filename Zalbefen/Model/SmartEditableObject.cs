@@ -211,17 +211,17 @@ namespace Zalbefen.Model
             method.DefineParameter(1, ParameterAttributes.None, "wrapped");
 
             ILGenerator ilgen = method.GetILGenerator();
-            var temp1 = ilgen.DeclareLocal(typeof(SmartEditableObject));
+            ilgen.DeclareLocal(typeof(SmartEditableObject));
 
-            var setname_LDLOC0 = ilgen.DefineLabel();
+            var returnLabel = ilgen.DefineLabel();
             ilgen.Emit(OpCodes.Nop);
             ilgen.Emit(OpCodes.Ldarg_0);
             ilgen.Emit(OpCodes.Isinst, wrappedType);
             ilgen.Emit(OpCodes.Newobj, ctor);
             ilgen.Emit(OpCodes.Stloc_0);
-            ilgen.Emit(OpCodes.Br_S, setname_LDLOC0);
+            ilgen.Emit(OpCodes.Br_S, returnLabel);
 
-            ilgen.MarkLabel(setname_LDLOC0);
+            ilgen.MarkLabel(returnLabel);
             ilgen.Emit(OpCodes.Ldloc_0);
             ilgen.Emit(OpCodes.Ret);
         }
@@ -265,17 +265,17 @@ namespace Zalbefen.Model
                 MethodBuilder getAccessor = typeBuilder.DefineMethod(getMethod.Name, getMethod.Attributes, propertyType, Type.EmptyTypes);
 
                 ILGenerator ilgen = getAccessor.GetILGenerator();
-                var temp1 = ilgen.DeclareLocal(propertyType);
+                ilgen.DeclareLocal(propertyType);
 
-                var setname_LDLOC0 = ilgen.DefineLabel();
+                var returnLabel = ilgen.DefineLabel();
                 ilgen.Emit(OpCodes.Nop);
                 ilgen.Emit(OpCodes.Ldarg_0);
                 ilgen.Emit(OpCodes.Ldstr, property.Name);
                 ilgen.Emit(OpCodes.Call, getPropertyMethod.MakeGenericMethod(propertyType));
                 ilgen.Emit(OpCodes.Stloc_0);
-                ilgen.Emit(OpCodes.Br_S, setname_LDLOC0);
+                ilgen.Emit(OpCodes.Br_S, returnLabel);
 
-                ilgen.MarkLabel(setname_LDLOC0);
+                ilgen.MarkLabel(returnLabel);
                 ilgen.Emit(OpCodes.Ldloc_0);
                 ilgen.Emit(OpCodes.Ret);
 

@@ -53,7 +53,7 @@ namespace Zalbefen.Module
 
             // Unknown context types cache a factory that returns null, so Create returns null for
             // them without searching again.
-            return (object _) => (Model.IContextProvider)null;
+            return _ => null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
