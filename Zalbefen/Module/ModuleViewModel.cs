@@ -109,7 +109,7 @@ namespace Zalbefen.Module
                     {
                         _Current.IsActive = true;
                         _Current.IsCurrent = true;
-                        // Replacing the MutableDisposable drops the subscription to the previous
+                        // Replacing the SerialDisposable's disposable drops the subscription to the previous
                         // page, so only the current page can change title or description.
                         currentPageChanged.Disposable = ((ViewModelBase)_Current.ViewModel).PropertyChanged.Where(p => p.PropertyName == "ModuleTitle" || p.PropertyName == "ModuleDescription").Subscribe(CurrentPagePropertyChanged);
 
