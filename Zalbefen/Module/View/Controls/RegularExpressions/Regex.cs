@@ -366,7 +366,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
 
                 // Only successors at a strictly lower level are used. Their masks are already
                 // computed, and edges that loop back are ignored.
-                var nextMasks = trans.Where(next => GetBestLevel(next.Value) < level).ToArray().Select(nm => masks[nm.Value]).ToArray();
+                var nextMasks = trans.Where(next => GetBestLevel(next.Value) < level).Select(nm => masks[nm.Value]).ToArray();
                 var nextMask = nextMasks[0];
                 if (nextMasks.Length > 1)
                 {
@@ -493,20 +493,19 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
 
         private static Set<int> EpsilonClose(IEnumerable<int> S, IDictionary<int, List<Transition>> trans)
         {
-            // Despite its name, this is a FIFO queue, so the order is breadth-first. The result is
-            // the same set either way.
-            var stack = new Queue<int>(S);
+            // The queue makes the order breadth-first. The result is the same set in any order.
+            var queue = new Queue<int>(S);
             var closed = new Set<int>(S);
 
-            while (stack.Count != 0)
+            while (queue.Count != 0)
             {
-                int st = stack.Dequeue();
+                int st = queue.Dequeue();
                 foreach (var tran in trans[st])
                 {
                     if (tran.Lab == '\0' && !closed.Contains(tran.Target))
                     {
                         closed.Add(tran.Target);
-                        stack.Enqueue(tran.Target);
+                        queue.Enqueue(tran.Target);
                     }
                 }
             }
@@ -553,7 +552,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
                 ren[renamer[key]] = val;
             }
 
-            return ren.ToArray();
+            return ren;
         }
     }
 
@@ -585,8 +584,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
 
             public override string ToString()
             {
-                var ch = sym;
-                switch (ch)
+                switch (sym)
                 {
                     case Regex.AnyChar:
                         return ".";

@@ -225,7 +225,7 @@ namespace Zalbefen.Module.View.Controls.RegularExpressions
             if (n == '.')
             {
                 Pop();
-                return Expression.Symbol('\uFFFF');
+                return Expression.Symbol(Regex.AnyChar);
             }
 
             if (!n.In('\\', '?', '(', ')', '+', '*', '[', ']', '{', '}'))
