@@ -26,12 +26,9 @@ namespace Zalbefen.Module.View.Controls
             if (ex != null)
             {
                 var exceptionService = ServiceLocator.GetService<IExceptionService>();
-                var props = new
-                {
-                    Message = exceptionService == null ? ex.ToString() : exceptionService.GenerateMessage(ex)
-                };
+                var message = exceptionService == null ? ex.ToString() : exceptionService.GenerateMessage(ex);
 
-                ServiceLocator.GetService<IClipboardService>().SetText(props.Message);
+                ServiceLocator.GetService<IClipboardService>().SetText(message);
             }
         }
     }

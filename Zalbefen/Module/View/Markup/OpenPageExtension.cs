@@ -6,28 +6,28 @@ namespace Zalbefen.Module.View.Markup
     using System.Windows.Input;
 
     /// <summary>
-    /// Provides a markup extension that opens the specified Composite.
+    /// Provides a markup extension that opens the specified page.
     /// </summary>
     [MarkupExtensionReturnType(typeof(ICommand))]
     public class OpenPageExtension : MarkupExtension
     {
         /// <summary>
-        /// Creates a new instance of the <see cref="OpenPageExtension"/> class for the given Composite..
+        /// Creates a new instance of the <see cref="OpenPageExtension"/> class for the given page.
         /// </summary>
-        /// <param name="page">The Composite to open.</param>
+        /// <param name="page">The page to open.</param>
         public OpenPageExtension(string page)
         {
             Page = page;
         }
 
         /// <summary>
-        /// Gets or sets the Composite to open.
+        /// Gets or sets the page to open.
         /// </summary>
         [ConstructorArgument("page")]
         public string Page { get; set; }
 
         /// <summary>
-        /// Gets or sets the name of the event that opens the new Composite..
+        /// Gets or sets the name of the event that opens the new page.
         /// </summary>
         public string EventName { get; set; }
 
@@ -35,7 +35,7 @@ namespace Zalbefen.Module.View.Markup
         /// When implemented in a derived class, returns an object that is provided as the value of the target property for this markup extension.
         /// </summary>
         /// <param name="serviceProvider">A service provider helper that can provide services for the markup extension.</param>
-        /// <returns>An <see cref="ICommand"/> that opens the specified Composite.</returns>
+        /// <returns>An <see cref="ICommand"/> that opens the specified page.</returns>
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             UIElement target = null;
