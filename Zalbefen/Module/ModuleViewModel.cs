@@ -109,8 +109,9 @@ namespace Zalbefen.Module
                     {
                         _Current.IsActive = true;
                         _Current.IsCurrent = true;
-                        // Replacing the SerialDisposable's disposable drops the subscription to the previous
-                        // page, so only the current page can change title or description.
+                        // Replacing the SerialDisposable's disposable drops the subscription to
+                        // the previous page, so only the current page can change title or
+                        // description.
                         currentPageChanged.Disposable = ((ViewModelBase)_Current.ViewModel).PropertyChanged.Where(p => p.PropertyName == "ModuleTitle" || p.PropertyName == "ModuleDescription").Subscribe(CurrentPagePropertyChanged);
 
                         // Revisited pages are already in the list; only brand new pages are

@@ -41,8 +41,7 @@ namespace Zalbefen.Module.View
             }
             set
             {
-                Brush oldValue;
-                var existed = innerDictionary.TryGetValue(key, out oldValue);
+                var existed = innerDictionary.ContainsKey(key);
 
                 innerDictionary[key] = value;
 
